@@ -392,9 +392,8 @@ public class DrawManager : MonoBehaviour
                 if(Application.isEditor)
                 {
                     byte[] files = snapShot.EncodeToJPG(100);
-                    // dataPath has no trailing separator, so the file is written next to the
-                    // Assets folder name and not inside it.
-                    File.WriteAllBytes(Application.dataPath + "Picture" + DateTime.Now.Day.ToString() + DateTime.Now.Month.ToString() + pictureCount + ".jpg", files);
+                    // dataPath has no trailing separator, so one is added to write inside it.
+                    File.WriteAllBytes(Application.dataPath + "/Picture" + DateTime.Now.Day.ToString() + DateTime.Now.Month.ToString() + pictureCount + ".jpg", files);
                 }
 
                 tooltip.ShowTip(SmartLocalization.LanguageManager.Instance.GetTextValue("UH2D.SnapshotTaken"), 2);

@@ -210,9 +210,10 @@ public class frmCanvas : MonoBehaviour, IFormManage
 			
             mStepsList.Clear();
         	
-			// Files come back in file-system order, not sorted, so step order depends on how the
-			// directory lists them.
+			// Files come back in file-system order, so they are sorted by the step number in the
+			// name: step0, step1, ... step10.
 			string[] dirs = Directory.GetFiles(Application.temporaryCachePath + dirTo, "step*.png", System.IO.SearchOption.TopDirectoryOnly);
+			Array.Sort(dirs, (a, b) => int.Parse(Path.GetFileNameWithoutExtension(a).Substring(4)).CompareTo(int.Parse(Path.GetFileNameWithoutExtension(b).Substring(4))));
 			foreach (string dir in dirs)
 			{
 				mStepsList.Add(dir);

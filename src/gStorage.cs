@@ -582,9 +582,8 @@ public class gStorage : MonoBehaviour
         }
     }
     /// <summary>
-    /// Despite the parameter name, bResetFlag == true sets the bit and false clears it. A lesson
-    /// with no "flags" element gets the bare flag value when the bit is cleared, and gets nothing
-    /// when it is set.
+    /// bResetFlag == true clears the bit and false sets it. A lesson with no "flags" element gets
+    /// the bare flag value when the bit is set, and gets nothing when it is cleared.
     /// </summary>
     public static void SetAppFlags(int appid, int flag, bool bResetFlag = false)
     {
@@ -597,9 +596,9 @@ public class gStorage : MonoBehaviour
                 int t = Convert.ToInt32(xmlfile.Element("flags").Value);
 
                 if (bResetFlag)
-                    t |= flag;
-                else
                     t &= ~flag;
+                else
+                    t |= flag;
 
                 xmlfile.Element("flags").SetValue(t);
             }
