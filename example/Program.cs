@@ -93,9 +93,10 @@ public static class Program
             Input.touches = new Touch[0];
             break;
         case "key":
-            Input.SetKey(KeyCode.Escape, true);
+            KeyCode key = Enum.Parse<KeyCode>(w[1]);
+            Input.SetKey(key, true);
             Frame();
-            Input.SetKey(KeyCode.Escape, false);
+            Input.SetKey(key, false);
             break;
         case "screen":
             foreach (GameObject root in PlayerLoop.Roots())

@@ -30,7 +30,7 @@ namespace UnityEngine
 
         public static void Destroy(Object obj)
         {
-            Scene.Destroy(obj as GameObject ?? ((Component)obj).gameObject);
+            Scene.Destroy((GameObject)obj);
         }
 
         public static T FindObjectOfType<T>() where T : Object
