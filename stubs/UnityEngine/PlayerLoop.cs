@@ -323,7 +323,6 @@ namespace UnityEngine
 
         public static bool GetMouseButtonDown(int button) { return held && !wasHeld; }
         public static bool GetMouseButton(int button) { return held; }
-        public static bool GetMouseButtonUp(int button) { return !held && wasHeld; }
         public static bool GetKey(KeyCode key) { return keys.Contains(key); }
 
         public static void SetMouseButton(bool down) { held = down; }
