@@ -85,9 +85,9 @@ public class frmMain : MonoBehaviour, IFormManage
             props.categoryid = app.CategoryID;
 
             H2DLesson[] lessons = app.LessonsList ?? gStorage.GetLessonsByAppId(app.ID);
-            if (lessons == null)
+            if (app.LessonsList == null && (lessons == null || app.Version == 0))
             {
-                // The app's lessons are not cached yet: fetch its lessons list first.
+                // The app's lessons are not cached yet, or it changed on the server: fetch its lessons list first.
                 yield return StartCoroutine(props.UpdateXML());
                 lessons = gStorage.GetLessonsByAppId(app.ID);
             }

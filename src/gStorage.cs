@@ -370,6 +370,7 @@ public class gStorage : MonoBehaviour
             app.Lessons = 0;
             app.CategoryID = CategoryID;
             app.IconPath = string.Empty;
+            app.Version = (int)item.Element("version");
             result[apps_count] = app;
             apps_count++;
         }

@@ -31,7 +31,7 @@ public class JobTests
         World.Until(() => World.Main.updatingFinished);
         Assert.Null(World.Find("pnlProgress"));
         Assert.Equal(2, gStorage.Version);
-        Assert.Equal("+3", World.Text("frmCategory/Container/li_cat/btnNew/txt"));
+        Assert.Equal("+4", World.Text("frmCategory/Container/li_cat/btnNew/txt"));
     }
 
     [Fact]
@@ -39,12 +39,15 @@ public class JobTests
     {
         World.Start();
         World.Do("tap frmCategory/Container/li_cat");
-        World.Until(() => World.Items().Count == 4);
-        Assert.Equal(new[] { "Sitting cat", "Sleeping cat", "Puppy", "Running dog" }, World.Items().Select(i => i.caption));
+        World.Until(() => World.Items().Count == 5);
+        // Cats rose to version 2 on the server and gained Kitten; its cached lessons keep their flags.
+        Assert.Equal(new[] { "Sitting cat", "Sleeping cat", "Kitten", "Puppy", "Running dog" }, World.Items().Select(i => i.caption));
         Assert.True(World.Items()[0].iconFav.activeSelf);
+        Assert.False(World.Items()[0].iconNew.activeSelf);
         Assert.True(World.Items()[2].iconNew.activeSelf);
+        Assert.True(World.Items()[3].iconNew.activeSelf);
         World.Do("tap frmMain/Container/li_v/arrR");
-        Assert.Equal(0.25f, World.Find("frmMain/Container/li_v/strip").GetComponent<ScrollRectEx>().horizontalNormalizedPosition);
+        Assert.Equal(0.5f / 3, World.Find("frmMain/Container/li_v/strip").GetComponent<ScrollRectEx>().horizontalNormalizedPosition);
     }
 
     [Fact]

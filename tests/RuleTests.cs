@@ -72,10 +72,10 @@ public class RuleTests
     public void CategoryNewCountFallsBackToNewAppsUntilTheirLessonsAreFetched()
     {
         World.Start();
-        Assert.Equal(3, gStorage.GetCategoryFlagCount(1, li_h_props.FLAG_NEW));
+        Assert.Equal(4, gStorage.GetCategoryFlagCount(1, li_h_props.FLAG_NEW));
         World.Do("tap frmCategory/Container/li_cat");
-        World.Until(() => World.Items().Count == 4);
-        Assert.Equal(2, gStorage.GetCategoryFlagCount(1, li_h_props.FLAG_NEW));
+        World.Until(() => World.Items().Count == 5);
+        Assert.Equal(3, gStorage.GetCategoryFlagCount(1, li_h_props.FLAG_NEW));
     }
 
     [Fact]
@@ -117,7 +117,7 @@ public class RuleTests
     {
         World.Start();
         World.Do("tap frmCategory/Container/li_cat");
-        World.Until(() => World.Items().Count == 4);
+        World.Until(() => World.Items().Count == 5);
         World.Items()[0].GetComponent<Button>().onClick.Invoke();
         World.Until(() => World.Find("progress").GetComponent<ProgressBar.ProgressRadialBehaviour>().Value == 100);
         World.Frames(2);

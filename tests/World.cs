@@ -55,10 +55,12 @@ public static class World
 
     static void WriteCatalogue(string dir)
     {
+        Directory.CreateDirectory(dir + "/apps/1");
         Directory.CreateDirectory(dir + "/apps/2/21");
         Directory.CreateDirectory(dir + "/categories");
         File.WriteAllText(dir + "/categorylist.xml", "<apps><version>2</version><app id='1'><name>Animals</name><order>1</order></app><app id='2'><name>People and faces</name><shortname>People</shortname><order>2</order></app></apps>");
-        File.WriteAllText(dir + "/maindatalist.xml", "<apps><version>2</version>" + App(1, "Cats", 2, 1, 1, 0, 2) + App(2, "Dogs", 3, 2, 1, 0, 1) + App(3, "Secret", 1, 1, 2, 1, 1) + "</apps>");
+        File.WriteAllText(dir + "/maindatalist.xml", "<apps><version>2</version>" + App(1, "Cats", 2, 1, 1, 0, 2) + App(2, "Dogs", 4, 2, 1, 0, 1) + App(3, "Secret", 1, 1, 2, 1, 1) + "</apps>");
+        File.WriteAllText(dir + "/apps/1/listdata.xml", "<app><version>2</version>" + Lesson(11, "Sitting cat", 1, 0) + Lesson(12, "Sleeping cat", 2, 0) + Lesson(13, "Kitten", 3, 0) + "</app>");
         File.WriteAllText(dir + "/apps/2/listdata.xml", "<app><version>1</version>" + Lesson(21, "Puppy", 1, 0) + Lesson(22, "Hidden", 2, 1) + Lesson(23, "Running dog", 3, 0) + "</app>");
         File.WriteAllBytes(dir + "/categories/1.png", Png(1));
         File.WriteAllBytes(dir + "/apps/2/21/icon.png", Png(1));
