@@ -1,10 +1,12 @@
 // Stand-in for the Unity engine's services and components that the scripts call: Application,
-// PlayerPrefs (in memory), Debug, Resources, Animator, Camera (renders nothing), Canvas,
-// CanvasGroup, LineRenderer, Texture2D (PNG in, JPG out, through the Stb packages), GUI, WWW (over
-// HttpClient, which honours http_proxy) and the Android bridge classes (never reached off Android).
+// PlayerPrefs (kept in a file of the program's folder), Debug, Resources, Animator, Camera
+// (renders nothing), Canvas, CanvasGroup, LineRenderer, Texture2D (PNG in, JPG out, through the
+// Stb packages), GUI, WWW (over HttpClient, which honours http_proxy) and the Android bridge
+// classes (never reached off Android).
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using StbImageSharp;
@@ -25,7 +27,7 @@ namespace UnityEngine
         public static string dataPath { get { return Folder("Assets"); } }
         public static string temporaryCachePath { get { return Folder("Cache"); } }
 
-        static string Folder(string name)
+        internal static string Folder(string name)
         {
             string path = Path.Combine(Path.GetTempPath(), "DrawingLessons", name);
             Directory.CreateDirectory(path);
@@ -45,12 +47,36 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Kept in the program's folder (PlayerPrefs.txt, a key=value a line): read at first use,
+    /// written when a value is set.</summary>
     public static class PlayerPrefs
     {
-        static readonly Dictionary<string, int> ints = new Dictionary<string, int>();
-        public static int GetInt(string key, int defaultValue = 0) { return ints.TryGetValue(key, out int v) ? v : defaultValue; }
-        public static void SetInt(string key, int value) { ints[key] = value; }
-        public static void DeleteAll() { ints.Clear(); }
+        static Dictionary<string, int> ints;
+
+        static string FilePath { get { return Path.Combine(Application.Folder(""), "PlayerPrefs.txt"); } }
+
+        static Dictionary<string, int> Ints()
+        {
+            if (ints == null)
+            {
+                ints = new Dictionary<string, int>();
+                if (File.Exists(FilePath))
+                    foreach (string[] pair in File.ReadAllLines(FilePath).Select(line => line.Split('=')))
+                        ints[pair[0]] = int.Parse(pair[1]);
+            }
+            return ints;
+        }
+
+        public static int GetInt(string key, int defaultValue = 0) { return Ints().TryGetValue(key, out int v) ? v : defaultValue; }
+
+        public static void SetInt(string key, int value)
+        {
+            Ints()[key] = value;
+            File.WriteAllLines(FilePath, ints.Select(p => p.Key + "=" + p.Value));
+        }
+
+        /// <summary>Forgets the values read, so that the next use reads the file of the folder then set.</summary>
+        internal static void Unload() { ints = null; }
     }
 
     public static class Debug

@@ -47,7 +47,7 @@ namespace UnityEngine
                 Scene.Destroy(go);
             Scene.objects.Clear();
             Resources.assets.Clear();
-            PlayerPrefs.DeleteAll();
+            PlayerPrefs.Unload();
             Input.touches = new Touch[0];
             Input.SetMouseButton(false);
             Input.EndFrame();
