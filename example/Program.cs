@@ -2,6 +2,7 @@
 // commands read from standard input, one a line (see README). Application.Quit ends it.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Threading;
@@ -65,16 +66,20 @@ public static class Program
         switch (w[0])
         {
         case "tap":
-            GameObject go = GameObject.Find(w[1]);
-            if (go == null)
-                Console.WriteLine("not shown: " + w[1]);
-            else if (go.GetComponent<Toggle>() != null)
+            GameObject go = FindNth(w[1], w.Length > 2 ? int.Parse(w[2]) : 1);
+            if (go != null && go.GetComponent<Toggle>() != null)
                 go.GetComponent<Toggle>().isOn = !go.GetComponent<Toggle>().isOn;
-            else
+            else if (go != null && go.GetComponent<Button>() != null)
                 go.GetComponent<Button>().onClick.Invoke();
+            else
+                Console.WriteLine("not shown: " + w[1]);
             break;
         case "slider":
-            GameObject.Find(w[1]).GetComponent<Slider>().value = Num(w[2]);
+            GameObject sl = FindNth(w[1], 1);
+            if (sl != null && sl.GetComponent<Slider>() != null)
+                sl.GetComponent<Slider>().value = Num(w[2]);
+            else
+                Console.WriteLine("not shown: " + w[1]);
             break;
         case "press":
         case "move":
@@ -115,6 +120,30 @@ public static class Program
         return new[] { new Touch { position = new Vector2(400 - distance / 2, 640) }, new Touch { position = new Vector2(400 + distance / 2, 640) } };
     }
 
+    /// <summary>The Nth active object (1 the first) whose path ends as PATH, as GameObject.Find takes it,
+    /// in the order of the scene's tree.</summary>
+    static GameObject FindNth(string path, int n)
+    {
+        List<GameObject> found = new List<GameObject>();
+        foreach (GameObject root in PlayerLoop.Roots())
+            Collect(root.transform, path.Trim('/').Split('/'), found);
+        return n >= 1 && n <= found.Count ? found[n - 1] : null;
+    }
+
+    static void Collect(Transform t, string[] parts, List<GameObject> found)
+    {
+        if (!t.gameObject.activeSelf)
+            return;
+        Transform up = t;
+        int i = parts.Length - 1;
+        for (; i >= 0 && up != null && up.name == parts[i]; i--)
+            up = up.parent;
+        if (i < 0)
+            found.Add(t.gameObject);
+        for (int c = 0; c < t.childCount; c++)
+            Collect(t.GetChild(c), parts, found);
+    }
+
     // Shown: active, not under an Animator whose IsOpen is false nor a CanvasGroup at alpha 0.
     static void Print(Transform t, int depth)
     {
@@ -131,6 +160,7 @@ public static class Program
         Slider slider = go.GetComponent<Slider>();
         ProgressRadialBehaviour progress = go.GetComponent<ProgressRadialBehaviour>();
         LineRenderer line = go.GetComponent<LineRenderer>();
+        ScrollRect scroll = go.GetComponent<ScrollRect>();
         if (text != null)
             what += " \"" + text.text + "\"";
         if (image != null && image.sprite != null)
@@ -142,7 +172,9 @@ public static class Program
         if (progress != null)
             what += " [progress " + progress.Value.ToString("0", CultureInfo.InvariantCulture) + "]";
         if (line != null)
-            what += " [line " + line.positionCount + " points, width " + line.startWidth.ToString("0.00", CultureInfo.InvariantCulture) + "]";
+            what += " [line " + line.positionCount + " points, width " + line.startWidth.ToString("0.00", CultureInfo.InvariantCulture) + ", " + line.startColor + "]";
+        if (scroll != null)
+            what += " [scroll " + scroll.horizontalNormalizedPosition.ToString("0.00", CultureInfo.InvariantCulture) + "]";
         if (t.localScale != Vector3.one)
             what += " scale " + t.localScale;
         Console.WriteLine(new string(' ', depth * 2) + go.name + what);
