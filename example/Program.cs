@@ -125,8 +125,9 @@ public static class Program
     static GameObject FindNth(string path, int n)
     {
         List<GameObject> found = new List<GameObject>();
+        string[] parts = path.Trim('/').Split('/');
         foreach (GameObject root in PlayerLoop.Roots())
-            Collect(root.transform, path.Trim('/').Split('/'), found);
+            Collect(root.transform, parts, found);
         return n >= 1 && n <= found.Count ? found[n - 1] : null;
     }
 

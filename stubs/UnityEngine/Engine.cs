@@ -60,8 +60,9 @@ namespace UnityEngine
             if (ints == null)
             {
                 ints = new Dictionary<string, int>();
-                if (File.Exists(FilePath))
-                    foreach (string[] pair in File.ReadAllLines(FilePath).Select(line => line.Split('=')))
+                string path = FilePath;
+                if (File.Exists(path))
+                    foreach (string[] pair in File.ReadAllLines(path).Select(line => line.Split('=')))
                         ints[pair[0]] = int.Parse(pair[1]);
             }
             return ints;
