@@ -136,7 +136,7 @@ public class DrawManager : MonoBehaviour
         //缩放颜色板
         colorPalette.localScale = new Vector3(colorPalletScale, colorPalletScale, 1);
         shareAPIsImplemented = new bool[6];
-        shareAPIsImplemented[0] = true; //save to disk
+        shareAPIsImplemented[0] = Application.platform == RuntimePlatform.Android || Application.isEditor; //save to disk: the gallery on Android, the Assets folder in the editor
         shareAPIsImplemented[1] = true;
         shareAPIsImplemented[2] = false;//facebook
         shareAPIsImplemented[3] = false;//VK
@@ -354,6 +354,7 @@ public class DrawManager : MonoBehaviour
         snapShot.Apply();
         RenderTexture.active = null;
         lineRenderingCamera.targetTexture = null;
+        Destroy(snapShotRT);
         snapshotBackground.transform.position = new Vector3(0, 50f, 0f);
         snapshotBackground.SetActive(false);
         //快照计数器
@@ -424,6 +425,8 @@ public class DrawManager : MonoBehaviour
 
                 break;
         }
+        // The capture is freed once it is saved or shared.
+        Destroy(snapShot);
 
         LineRenderingRect = CalculateCameraview(showPictureArea);
         SetScissorRect(lineRenderingCamera, LineRenderingRect);

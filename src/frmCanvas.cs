@@ -257,6 +257,15 @@ public class frmCanvas : MonoBehaviour, IFormManage
 		return Sprite.Create(tex, new Rect(0,0,tex.width,tex.height), new Vector2(0.5f, 0.5f));
 	}
 
+	// The texture and sprite loaded for an earlier step are freed before the slot takes the next.
+	private void ReleaseStepSprite(Image img)
+	{
+		if (img.sprite != null) {
+			Destroy(img.sprite.texture);
+			Destroy(img.sprite);
+		}
+	}
+
 	private int getStepsMaxIndex ()
 	{
 		return mStepsList.Count - 1;
@@ -276,10 +285,12 @@ public class frmCanvas : MonoBehaviour, IFormManage
 		// with the new step.
 		if ((curStep % 2) != 0) {
 			anim2.SetBool("IsOpen", false);
+			ReleaseStepSprite(imgStep1);
 			imgStep1.sprite = LoadSpriteFromFile(mStepsList[curStep]);
 			anim1.SetBool("IsOpen", true);
 		} else {
 			anim1.SetBool("IsOpen", false);
+			ReleaseStepSprite(imgStep2);
 			imgStep2.sprite = LoadSpriteFromFile(mStepsList[curStep]);
 			anim2.SetBool("IsOpen", true);
 		}

@@ -67,14 +67,14 @@ public class frmCategory : MonoBehaviour, IFormManage
 
 	void Update()
 	{
-		// The 0.5 s delay after returning to this screen keeps the same held Escape press from at
-		// once asking to quit; GetKey repeats every frame while held.
-		if (Input.GetKey(KeyCode.Escape) && Globals.CurrentStage == 0 && timeInCategory > 0.5f) 
+		// GetKeyDown fires once a press, so a held Escape goes back one screen and asks to quit
+		// once; the 0.5 s delay after returning to this screen ignores a quick second press.
+		if (Input.GetKeyDown(KeyCode.Escape) && Globals.CurrentStage == 0 && timeInCategory > 0.5f) 
 		{
 			OnQuit ( true);
 		}
 		
-		if (Input.GetKey(KeyCode.Escape) && Globals.CurrentStage != 0)
+		if (Input.GetKeyDown(KeyCode.Escape) && Globals.CurrentStage != 0)
 		{
 			GameObject.Find("ToolBarTop").GetComponent<ManagerForms>().OnClick();
 		}
@@ -154,11 +154,8 @@ public class frmCategory : MonoBehaviour, IFormManage
 			mList.Add(li_cat);
 		}
 
-		// The new-lesson badge is updated only when the total is positive; a total of zero leaves
-		// the previous count in place.
-		if( newCount > 0 ) {
-			btn_li_new.GetComponent<li_cat_props>().new_count = newCount;
-		}
+		// The new-lesson badge follows the total; a total of zero hides it.
+		btn_li_new.GetComponent<li_cat_props>().new_count = newCount;
 	}
 	
 	public void OnClick(GameObject go)

@@ -22,6 +22,8 @@ public class gTooltip : MonoBehaviour
         m_animator.SetBool("IsOpen", true);
         m_visible = true;
 
+        // The close timer of an earlier tip is stopped, so it cannot hide this one early.
+        StopAllCoroutines();
         StartCoroutine(Close(displaytime));
     }
 

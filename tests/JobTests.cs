@@ -67,12 +67,16 @@ public class JobTests
         Assert.Equal("", World.Text("pnlCaption/txtSteps"));
         Assert.Equal(li_h_props.FLAG_DOWNLOADED, gStorage.GetLessonFlags(2, 21));
         int ads = AdNetwork.bannerRequests;
+        Sprite stepOne = null;
         for (int step = 1; step <= 11; step++)
         {
             World.Do("tap pnlBottom/tl_next");
             Assert.Equal(step + " / 11", World.Text("pnlCaption/txtSteps"));
             Assert.Equal(step + 1, World.ShownStepWidth());
+            stepOne = stepOne ?? World.Find("imgStep1").GetComponent<Image>().sprite;
         }
+        // A step's sprite and texture are freed when its slot takes a later step.
+        Assert.True(stepOne == null && stepOne.texture == null);
         Assert.Null(World.Find("pnlBottom/tl_next"));
         Assert.Equal(ads + 11, AdNetwork.bannerRequests);
         for (int step = 11; step >= 0; step--)
@@ -103,7 +107,11 @@ public class JobTests
         World.Start();
         PlayerPrefs.SetInt("isAppRated", 1);
         World.OpenPuppy();
-        World.Do("key Escape");
+        // Escape held for several frames goes back one screen only.
+        Input.SetKey(KeyCode.Escape, true);
+        World.Frames(3);
+        Input.SetKey(KeyCode.Escape, false);
+        World.Frames(1);
         Assert.Equal(1, Globals.CurrentStage);
         World.Do("key Escape");
         Assert.Equal(0, Globals.CurrentStage);

@@ -30,7 +30,10 @@ namespace UnityEngine
 
         public static void Destroy(Object obj)
         {
-            Scene.Destroy((GameObject)obj);
+            if (obj is GameObject go)
+                Scene.Destroy(go);
+            else
+                obj.destroyed = true; // a texture or sprite: freed at once
         }
 
         public static T FindObjectOfType<T>() where T : Object

@@ -50,8 +50,8 @@ namespace UnityEngine
             PlayerPrefs.Unload();
             Input.touches = new Touch[0];
             Input.SetMouseButton(false);
-            Input.EndFrame();
             Input.keys.Clear();
+            Input.EndFrame();
             Application.quitRequested = false;
             Application.openedURL = null;
         }
@@ -318,12 +318,13 @@ namespace UnityEngine
     {
         static bool held, wasHeld;
         internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
+        static HashSet<KeyCode> lastKeys = new HashSet<KeyCode>();
         public static Vector3 mousePosition;
         public static Touch[] touches = new Touch[0];
 
         public static bool GetMouseButtonDown(int button) { return held && !wasHeld; }
         public static bool GetMouseButton(int button) { return held; }
-        public static bool GetKey(KeyCode key) { return keys.Contains(key); }
+        public static bool GetKeyDown(KeyCode key) { return keys.Contains(key) && !lastKeys.Contains(key); }
 
         public static void SetMouseButton(bool down) { held = down; }
 
@@ -332,7 +333,7 @@ namespace UnityEngine
             if (down) keys.Add(key); else keys.Remove(key);
         }
 
-        internal static void EndFrame() { wasHeld = held; }
+        internal static void EndFrame() { wasHeld = held; lastKeys = new HashSet<KeyCode>(keys); }
     }
 
     public static class Screen
