@@ -318,7 +318,7 @@ namespace UnityEngine
     {
         static bool held, wasHeld;
         internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
-        static HashSet<KeyCode> lastKeys = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> lastKeys = new HashSet<KeyCode>();
         public static Vector3 mousePosition;
         public static Touch[] touches = new Touch[0];
 
@@ -333,7 +333,12 @@ namespace UnityEngine
             if (down) keys.Add(key); else keys.Remove(key);
         }
 
-        internal static void EndFrame() { wasHeld = held; lastKeys = new HashSet<KeyCode>(keys); }
+        internal static void EndFrame()
+        {
+            wasHeld = held;
+            lastKeys.Clear();
+            lastKeys.UnionWith(keys);
+        }
     }
 
     public static class Screen
