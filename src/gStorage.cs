@@ -85,18 +85,18 @@ public class gStorage : MonoBehaviour
         
         // Removing "isNew" here means an app only counts as new for one catalogue version; apps
         // added below get it back straight away.
-        foreach ( var item2 in gXMLData.Descendants("app") )
+        foreach ( var app in gXMLData.Descendants("app") )
         {
-            if (item2.Element("isNew") != null)
-                item2.Element("isNew").Remove();
+            if (app.Element("isNew") != null)
+                app.Element("isNew").Remove();
         }
         
         // Bit 8 in a lesson's "flags" marks the lesson as new; it is cleared on every lesson only
         // when the server catalogue version is newer than the cached one, so marks survive until
         // the next catalogue update.
-        var ttx = from el in gXMLData.Descendants("lesson") where el.Element("flags") != null && ( (int)el.Element("flags") & 8) == 8 select el;
+        var newLessons = from el in gXMLData.Descendants("lesson") where el.Element("flags") != null && ( (int)el.Element("flags") & 8) == 8 select el;
         
-        foreach ( var item in ttx )
+        foreach ( var item in newLessons )
         {
             int flag = (int)item.Element("flags");
             flag &= ~8;
@@ -170,16 +170,16 @@ public class gStorage : MonoBehaviour
 
         // Inner join on app id: apps present in only one of the two documents are skipped. Any
         // version mismatch, higher or lower, triggers a reload of that app.
-        var ttt = 
+        var changedApps = 
             from p in gXMLMain.Descendants("app").Cast<XElement>()
             join c in gXMLData.Descendants("app").Cast<XElement>()
             on (int)p.Attribute("id") equals (int)c.Attribute("id")
-            select new { p, c } into final1
-            where ((int)final1.p.Element("version") != (int)final1.c.Element("version"))
-            select new { appid =(int)final1.p.Attribute("id") } into final2
+            select new { p, c } into pair
+            where ((int)pair.p.Element("version") != (int)pair.c.Element("version"))
+            select new { appid =(int)pair.p.Attribute("id") } into final2
             select final2;
 
-        foreach ( var item in ttt )
+        foreach ( var item in changedApps )
             UpdateStorage( item.appid );
     }
 
@@ -230,8 +230,8 @@ public class gStorage : MonoBehaviour
         // never written to the cache.
         if (!Globals.IsAppBlackMode)
         {
-            var qxx = gXML.Descendants("lesson").Where(x => x.Elements("black").Any()).Any();
-            if (qxx)
+            var hasBlack = gXML.Descendants("lesson").Where(x => x.Elements("black").Any()).Any();
+            if (hasBlack)
                 gXML.Descendants("lesson").Where(x => (int)x.Element("black") == 1).Remove();
         }
 
@@ -282,22 +282,22 @@ public class gStorage : MonoBehaviour
     {        
         // Distinct() removes the category elements repeated once per app by the join. Categories
         // with a negative "order" are hidden.
-        var ttt = (from el in gXMLData.Descendants("app").Cast<XElement>()
+        var shownCategories = (from el in gXMLData.Descendants("app").Cast<XElement>()
             join c in gXMLCats.Descendants("app").Cast<XElement>()
             on (int)el.Element("categoryid") equals (int)c.Attribute("id")
-            select new { el, c } into final1
-            where ((int)final1.el.Element("black")==0 || (int)final1.el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)final1.c.Element("order") >= 0
-            orderby (int)final1.c.Element("order")
-            select final1.c).ToList().Distinct();
+            select new { el, c } into pair
+            where ((int)pair.el.Element("black")==0 || (int)pair.el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)pair.c.Element("order") >= 0
+            orderby (int)pair.c.Element("order")
+            select pair.c).ToList().Distinct();
 
         
 
-        int l = 0;
+        int categories_count = 0;
         // The array is sized from the same sequence that is iterated below, so every slot gets
         // filled. An empty result returns null rather than an empty array.
-        H2DCategory[] categories = new H2DCategory[ttt.Count()];
+        H2DCategory[] categories = new H2DCategory[shownCategories.Count()];
 
-        foreach (var item in ttt)
+        foreach (var item in shownCategories)
         {
             H2DCategory cat = new H2DCategory();
 
@@ -308,11 +308,11 @@ public class gStorage : MonoBehaviour
             cat.IconPath = string.Empty;
             cat.NewCount = GetCategoryFlagCount(cat.ID, 8);
 
-            categories[l] = cat;
-            l++;
+            categories[categories_count] = cat;
+            categories_count++;
         }
 
-        if (l > 0)
+        if (categories_count > 0)
             return categories;
         else
             return null;
@@ -320,12 +320,12 @@ public class gStorage : MonoBehaviour
 
     public static H2DCategory GetCategoryById(int id)
     {
-        var ttt = from c in gXMLCats.Descendants("app").Cast<XElement>() where (int)c.Attribute("id")== id select c;
-        ttt = ttt.Distinct().ToList();
-        if ( ttt.Count() == 0)
+        var matches = from c in gXMLCats.Descendants("app").Cast<XElement>() where (int)c.Attribute("id")== id select c;
+        matches = matches.Distinct().ToList();
+        if ( matches.Count() == 0)
             return null;
         else
-            return new H2DCategory { Name = (string)ttt.ElementAt(0).Element("name"), ID = (int)ttt.ElementAt(0).Attribute("id"), OrderID = (int)ttt.ElementAt(0).Element("order"), IconPath = string.Empty };
+            return new H2DCategory { Name = (string)matches.ElementAt(0).Element("name"), ID = (int)matches.ElementAt(0).Attribute("id"), OrderID = (int)matches.ElementAt(0).Element("order"), IconPath = string.Empty };
     }
 
     /// <summary>
@@ -339,13 +339,13 @@ public class gStorage : MonoBehaviour
         int total_count = 0;
         
         // el.Parent is the app element, so lessons are expected directly under their app.
-        var ttx = from el in gXMLData.Descendants("lesson").Cast<XElement>() where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)el.Parent.Element("categoryid") == categoryid && el.Element("flags") != null && ((int)el.Element("flags") & flag) == flag select new { id = (int)el.Attribute("id") };
+        var flaggedLessons = from el in gXMLData.Descendants("lesson").Cast<XElement>() where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)el.Parent.Element("categoryid") == categoryid && el.Element("flags") != null && ((int)el.Element("flags") & flag) == flag select new { id = (int)el.Attribute("id") };
 
-        total_count = ttx.Count();
+        total_count = flaggedLessons.Count();
         if ( total_count == 0)
         {
-            var qxx = from el in gXMLData.Descendants("app").Cast<XElement>() where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)el.Element("categoryid") == categoryid && el.Element("isNew") != null && (int)el.Element("isNew") == 1 select new { count = (int)el.Element("lessons") };
-            foreach (var el in qxx)
+            var newApps = from el in gXMLData.Descendants("app").Cast<XElement>() where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)el.Element("categoryid") == categoryid && el.Element("isNew") != null && (int)el.Element("isNew") == 1 select new { count = (int)el.Element("lessons") };
+            foreach (var el in newApps)
                 total_count += el.count;
         }
         
@@ -356,11 +356,11 @@ public class gStorage : MonoBehaviour
     {
         // "black" must be 0, or must equal 1 when black mode is on; any other value is never
         // shown.
-        var ttx = from app in gXMLData.Descendants("app").Cast<XElement>() where ((int)app.Element("black") == 0 || (int)app.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)app.Element("categoryid") == CategoryID orderby (int)app.Element("orderid") select app;
+        var appNodes = from app in gXMLData.Descendants("app").Cast<XElement>() where ((int)app.Element("black") == 0 || (int)app.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)app.Element("categoryid") == CategoryID orderby (int)app.Element("orderid") select app;
 
         int apps_count = 0;
-        H2DApp[] result = new H2DApp[ttx.Count()];
-        foreach (var item in ttx)
+        H2DApp[] result = new H2DApp[appNodes.Count()];
+        foreach (var item in appNodes)
         {
             H2DApp app = new H2DApp();
 
@@ -383,11 +383,11 @@ public class gStorage : MonoBehaviour
 
     public static H2DApp[] GetAppsById(int appid)
     {
-        var ttx = from app in gXMLData.Descendants("app").Cast<XElement>() where (int)app.Attribute("id") == appid select app;
+        var appNodes = from app in gXMLData.Descendants("app").Cast<XElement>() where (int)app.Attribute("id") == appid select app;
 
         int apps_count = 0;
-        H2DApp[] result = new H2DApp[ttx.Count()];
-        foreach (var item in ttx)
+        H2DApp[] result = new H2DApp[appNodes.Count()];
+        foreach (var item in appNodes)
         {
             H2DApp app = new H2DApp();
 
@@ -414,12 +414,12 @@ public class gStorage : MonoBehaviour
 
     public static H2DLesson[] GetLessonsByCategory(int CategoryID)
     {
-        var ttx = from el in gXMLData.Descendants("lesson").Cast<XElement>() where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)el.Parent.Element("categoryid") == CategoryID orderby (int)el.Element("order") select new { id = (int)el.Attribute("id"), name = (string)el.Element("name"), appid = (int)el.Parent.Attribute("id"), categoryid = (int)el.Parent.Element("categoryid"), order = (int)el.Element("order"), rate = (int)el.Element("rate"), locked = (int)el.Element("lock"), price = Convert.ToInt32(el.Element("diamond") != null ? el.Element("diamond").Value : "0"), flags = Convert.ToInt32(el.Element("flags") != null ? el.Element("flags").Value : "0") };
+        var lessonRows = from el in gXMLData.Descendants("lesson").Cast<XElement>() where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)el.Parent.Element("categoryid") == CategoryID orderby (int)el.Element("order") select new { id = (int)el.Attribute("id"), name = (string)el.Element("name"), appid = (int)el.Parent.Attribute("id"), categoryid = (int)el.Parent.Element("categoryid"), order = (int)el.Element("order"), rate = (int)el.Element("rate"), locked = (int)el.Element("lock"), price = Convert.ToInt32(el.Element("diamond") != null ? el.Element("diamond").Value : "0"), flags = Convert.ToInt32(el.Element("flags") != null ? el.Element("flags").Value : "0") };
 
         int lessons_count = 0;
-        H2DLesson[] lessons = new H2DLesson[ttx.Count()];
+        H2DLesson[] lessons = new H2DLesson[lessonRows.Count()];
 
-        foreach (var item in ttx)
+        foreach (var item in lessonRows)
         {
             H2DLesson lesson = new H2DLesson();
             
@@ -447,12 +447,12 @@ public class gStorage : MonoBehaviour
 
     public static H2DLesson[] GetLessonsByAppId(int appid)
     {
-        var ttx = from el in gXMLData.Descendants("lesson").Cast<XElement>() where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)el.Parent.Attribute("id") == appid orderby (int)el.Element("order") select new { id = (int)el.Attribute("id"), name = (string)el.Element("name"), appid = (int)el.Parent.Attribute("id"), categoryid = (int)el.Parent.Element("categoryid"), order = (int)el.Element("order"), rate = (int)el.Element("rate"), locked = (int)el.Element("lock"), price = Convert.ToInt32(el.Element("diamond") != null ? el.Element("diamond").Value : "0"), flags = Convert.ToInt32(el.Element("flags") != null ? el.Element("flags").Value : "0") };
+        var lessonRows = from el in gXMLData.Descendants("lesson").Cast<XElement>() where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)el.Parent.Attribute("id") == appid orderby (int)el.Element("order") select new { id = (int)el.Attribute("id"), name = (string)el.Element("name"), appid = (int)el.Parent.Attribute("id"), categoryid = (int)el.Parent.Element("categoryid"), order = (int)el.Element("order"), rate = (int)el.Element("rate"), locked = (int)el.Element("lock"), price = Convert.ToInt32(el.Element("diamond") != null ? el.Element("diamond").Value : "0"), flags = Convert.ToInt32(el.Element("flags") != null ? el.Element("flags").Value : "0") };
 
         int lessons_count = 0;
-        H2DLesson[] lessons = new H2DLesson[ttx.Count()];
+        H2DLesson[] lessons = new H2DLesson[lessonRows.Count()];
 
-        foreach (var item in ttx)
+        foreach (var item in lessonRows)
         {
             H2DLesson lesson = new H2DLesson();
             
@@ -490,10 +490,10 @@ public class gStorage : MonoBehaviour
         // flagged lessons are then appended after them, so the same app can appear twice.
         if (flag == 8)
         {
-            var qxx = from el in gXMLData.Descendants("app").Cast<XElement>() where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (el.Element("isNew") != null && (int)el.Element("isNew") == 1) orderby (int)el.Element("orderid") select new { appid = (int)el.Attribute("id") };
+            var newApps = from el in gXMLData.Descendants("app").Cast<XElement>() where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (el.Element("isNew") != null && (int)el.Element("isNew") == 1) orderby (int)el.Element("orderid") select new { appid = (int)el.Attribute("id") };
 
-            thisapps = new H2DApp[qxx.Count()];
-            foreach (var el in qxx)
+            thisapps = new H2DApp[newApps.Count()];
+            foreach (var el in newApps)
             {
                 app = gStorage.GetAppsById(el.appid)[0];
                 thisapps[apps_count] = app;
@@ -506,17 +506,17 @@ public class gStorage : MonoBehaviour
         // No black-mode filter is applied here, unlike the other lesson queries. Sorting by app
         // orderid and then by app id keeps each app's lessons together. The grouping below depends
         // on that order to start a new app only when the id changes.
-        var ttx = from el in gXMLData.Descendants("lesson").Cast<XElement>() where el.Element("flags") != null && ((int)el.Element("flags") & flag) == flag orderby (int)el.Parent.Element("orderid"), (int)el.Parent.Attribute("id") select new { id = (int)el.Attribute("id"), name = (string)el.Element("name"), appid = (int)el.Parent.Attribute("id"), categoryid = (int)el.Parent.Element("categoryid"), order = (int)el.Element("order"), rate = (int)el.Element("rate"), locked = (int)el.Element("lock"), price = Convert.ToInt32(el.Element("diamond") != null ? el.Element("diamond").Value : "0"), flags = Convert.ToInt32(el.Element("flags") != null ? el.Element("flags").Value : "0") };
+        var lessonRows = from el in gXMLData.Descendants("lesson").Cast<XElement>() where el.Element("flags") != null && ((int)el.Element("flags") & flag) == flag orderby (int)el.Parent.Element("orderid"), (int)el.Parent.Attribute("id") select new { id = (int)el.Attribute("id"), name = (string)el.Element("name"), appid = (int)el.Parent.Attribute("id"), categoryid = (int)el.Parent.Element("categoryid"), order = (int)el.Element("order"), rate = (int)el.Element("rate"), locked = (int)el.Element("lock"), price = Convert.ToInt32(el.Element("diamond") != null ? el.Element("diamond").Value : "0"), flags = Convert.ToInt32(el.Element("flags") != null ? el.Element("flags").Value : "0") };
 
         // A query expression is never null, so an empty match still returns thisapps, possibly
         // with length 0.
-        if (ttx == null)
+        if (lessonRows == null)
             return null;
 
         lessons_count = 0;
         int last_appid = 0;
 
-        foreach (var item in ttx)
+        foreach (var item in lessonRows)
         {
             // last_appid starts at 0, so an app whose id is 0 would not open a group of its own.
             if (last_appid != item.appid)
@@ -556,9 +556,9 @@ public class gStorage : MonoBehaviour
     {
         // First() throws when the app or the lesson does not exist. A lesson without a "flags"
         // element reads as 0.
-        XElement xmlfile = gXMLData.Descendants("lesson").Where(el => (int)el.Parent.Attribute("id") == appid && (int)el.Attribute("id") == lessonid).First();
-        if (xmlfile.Element("flags") != null)
-            return Convert.ToInt32(xmlfile.Element("flags").Value);
+        XElement lesson = gXMLData.Descendants("lesson").Where(el => (int)el.Parent.Attribute("id") == appid && (int)el.Attribute("id") == lessonid).First();
+        if (lesson.Element("flags") != null)
+            return Convert.ToInt32(lesson.Element("flags").Value);
         else
             return 0;
     }
@@ -566,19 +566,19 @@ public class gStorage : MonoBehaviour
     {
         // IsStorageChanged is only set when the value actually changes, so SaveStorage without
         // force skips writing when nothing changed.
-        XElement xmlfile = gXMLData.Descendants("lesson").Where(el => (int)el.Parent.Attribute("id") == appid).Where(el => (int)el.Attribute("id") == lessonid).First();
+        XElement lesson = gXMLData.Descendants("lesson").Where(el => (int)el.Parent.Attribute("id") == appid).Where(el => (int)el.Attribute("id") == lessonid).First();
 
-        if (xmlfile.Element("flags") != null)
+        if (lesson.Element("flags") != null)
         {
-            if (Convert.ToInt32(xmlfile.Element("flags").Value) != value)
+            if (Convert.ToInt32(lesson.Element("flags").Value) != value)
             {
-                xmlfile.Element("flags").SetValue(value);
+                lesson.Element("flags").SetValue(value);
                 IsStorageChanged = true;
             }
         }
         else
         {
-            xmlfile.Add(new XElement("flags", value));
+            lesson.Add(new XElement("flags", value));
             IsStorageChanged = true;
         }
     }
@@ -588,23 +588,23 @@ public class gStorage : MonoBehaviour
     /// </summary>
     public static void SetAppFlags(int appid, int flag, bool bResetFlag = false)
     {
-        var ttt = from el in gXMLData.Descendants("lesson").Cast<XElement>() where (int)el.Parent.Attribute("id") == appid orderby (int)el.Element("order") select el;
+        var appLessons = from el in gXMLData.Descendants("lesson").Cast<XElement>() where (int)el.Parent.Attribute("id") == appid orderby (int)el.Element("order") select el;
 
-        foreach (XElement xmlfile in ttt)
+        foreach (XElement lesson in appLessons)
         {
-            if (xmlfile.Element("flags") != null)
+            if (lesson.Element("flags") != null)
             {
-                int t = Convert.ToInt32(xmlfile.Element("flags").Value);
+                int t = Convert.ToInt32(lesson.Element("flags").Value);
 
                 if (bResetFlag)
                     t &= ~flag;
                 else
                     t |= flag;
 
-                xmlfile.Element("flags").SetValue(t);
+                lesson.Element("flags").SetValue(t);
             }
             else if (!bResetFlag)
-                xmlfile.Add(new XElement("flags", flag));
+                lesson.Add(new XElement("flags", flag));
             
 
             // The storage is marked changed for every lesson of the app, even when a value stays
