@@ -68,10 +68,8 @@ public class gStorage : MonoBehaviour
 
     public static void InvalidateStorage()
     {
-        gXMLMain = null;
         gXMLMain = XDocument.Parse(mTools.GetXML("maindatalist"));
 
-        gXMLCats = null;
         gXMLCats = XDocument.Parse(mTools.GetXML("categorylist"));
 
         // Nothing below runs unless the server catalogue version is strictly higher than the
@@ -105,9 +103,8 @@ public class gStorage : MonoBehaviour
         }
         
         // Добавим новые приложения, если таковые появились.
-        foreach ( var item in from p in gXMLMain.Descendants("app") select p )
+        foreach ( XElement node in gXMLMain.Descendants("app") )
         {
-            XElement node = item as XElement;
 
             if ( (from x in gXMLData.Descendants("app") where (int)x.Attribute("id") == (int)node.Attribute("id") select x).Any() == false )
             {
@@ -171,13 +168,11 @@ public class gStorage : MonoBehaviour
         // Inner join on app id: apps present in only one of the two documents are skipped. Any
         // version mismatch, higher or lower, triggers a reload of that app.
         var changedApps = 
-            from p in gXMLMain.Descendants("app").Cast<XElement>()
-            join c in gXMLData.Descendants("app").Cast<XElement>()
+            from p in gXMLMain.Descendants("app")
+            join c in gXMLData.Descendants("app")
             on (int)p.Attribute("id") equals (int)c.Attribute("id")
-            select new { p, c } into pair
-            where ((int)pair.p.Element("version") != (int)pair.c.Element("version"))
-            select new { appid =(int)pair.p.Attribute("id") } into final2
-            select final2;
+            where ((int)p.Element("version") != (int)c.Element("version"))
+            select new { appid =(int)p.Attribute("id") };
 
         foreach ( var item in changedApps )
             UpdateStorage( item.appid );
@@ -186,7 +181,6 @@ public class gStorage : MonoBehaviour
     public void CreateStorage(bool bUpdate = false)
     {
         //Прочитаем 
-        gXMLCats = null;
         gXMLCats = XDocument.Parse(mTools.GetXML("categorylist"));
         
         gXMLMain = null;
@@ -282,13 +276,12 @@ public class gStorage : MonoBehaviour
     {        
         // Distinct() removes the category elements repeated once per app by the join. Categories
         // with a negative "order" are hidden.
-        var shownCategories = (from el in gXMLData.Descendants("app").Cast<XElement>()
-            join c in gXMLCats.Descendants("app").Cast<XElement>()
+        var shownCategories = (from el in gXMLData.Descendants("app")
+            join c in gXMLCats.Descendants("app")
             on (int)el.Element("categoryid") equals (int)c.Attribute("id")
-            select new { el, c } into pair
-            where ((int)pair.el.Element("black")==0 || (int)pair.el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)pair.c.Element("order") >= 0
-            orderby (int)pair.c.Element("order")
-            select pair.c).ToList().Distinct();
+            where ((int)el.Element("black")==0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)c.Element("order") >= 0
+            orderby (int)c.Element("order")
+            select c).ToList().Distinct();
 
         
 
@@ -320,7 +313,7 @@ public class gStorage : MonoBehaviour
 
     public static H2DCategory GetCategoryById(int id)
     {
-        var matches = from c in gXMLCats.Descendants("app").Cast<XElement>() where (int)c.Attribute("id")== id select c;
+        var matches = from c in gXMLCats.Descendants("app") where (int)c.Attribute("id")== id select c;
         matches = matches.Distinct().ToList();
         if ( matches.Count() == 0)
             return null;
@@ -339,12 +332,12 @@ public class gStorage : MonoBehaviour
         int total_count = 0;
         
         // el.Parent is the app element, so lessons are expected directly under their app.
-        var flaggedLessons = from el in gXMLData.Descendants("lesson").Cast<XElement>() where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)el.Parent.Element("categoryid") == categoryid && el.Element("flags") != null && ((int)el.Element("flags") & flag) == flag select new { id = (int)el.Attribute("id") };
+        var flaggedLessons = from el in gXMLData.Descendants("lesson") where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)el.Parent.Element("categoryid") == categoryid && el.Element("flags") != null && ((int)el.Element("flags") & flag) == flag select new { id = (int)el.Attribute("id") };
 
         total_count = flaggedLessons.Count();
         if ( total_count == 0)
         {
-            var newApps = from el in gXMLData.Descendants("app").Cast<XElement>() where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)el.Element("categoryid") == categoryid && el.Element("isNew") != null && (int)el.Element("isNew") == 1 select new { count = (int)el.Element("lessons") };
+            var newApps = from el in gXMLData.Descendants("app") where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)el.Element("categoryid") == categoryid && el.Element("isNew") != null && (int)el.Element("isNew") == 1 select new { count = (int)el.Element("lessons") };
             foreach (var el in newApps)
                 total_count += el.count;
         }
@@ -356,7 +349,7 @@ public class gStorage : MonoBehaviour
     {
         // "black" must be 0, or must equal 1 when black mode is on; any other value is never
         // shown.
-        var appNodes = from app in gXMLData.Descendants("app").Cast<XElement>() where ((int)app.Element("black") == 0 || (int)app.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)app.Element("categoryid") == CategoryID orderby (int)app.Element("orderid") select app;
+        var appNodes = from app in gXMLData.Descendants("app") where ((int)app.Element("black") == 0 || (int)app.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)app.Element("categoryid") == CategoryID orderby (int)app.Element("orderid") select app;
 
         int apps_count = 0;
         H2DApp[] result = new H2DApp[appNodes.Count()];
@@ -383,7 +376,7 @@ public class gStorage : MonoBehaviour
 
     public static H2DApp[] GetAppsById(int appid)
     {
-        var appNodes = from app in gXMLData.Descendants("app").Cast<XElement>() where (int)app.Attribute("id") == appid select app;
+        var appNodes = from app in gXMLData.Descendants("app") where (int)app.Attribute("id") == appid select app;
 
         int apps_count = 0;
         H2DApp[] result = new H2DApp[appNodes.Count()];
@@ -414,7 +407,7 @@ public class gStorage : MonoBehaviour
 
     public static H2DLesson[] GetLessonsByCategory(int CategoryID)
     {
-        var lessonRows = from el in gXMLData.Descendants("lesson").Cast<XElement>() where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)el.Parent.Element("categoryid") == CategoryID orderby (int)el.Element("order") select new { id = (int)el.Attribute("id"), name = (string)el.Element("name"), appid = (int)el.Parent.Attribute("id"), categoryid = (int)el.Parent.Element("categoryid"), order = (int)el.Element("order"), rate = (int)el.Element("rate"), locked = (int)el.Element("lock"), price = Convert.ToInt32(el.Element("diamond") != null ? el.Element("diamond").Value : "0"), flags = Convert.ToInt32(el.Element("flags") != null ? el.Element("flags").Value : "0") };
+        var lessonRows = from el in gXMLData.Descendants("lesson") where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)el.Parent.Element("categoryid") == CategoryID orderby (int)el.Element("order") select new { id = (int)el.Attribute("id"), name = (string)el.Element("name"), appid = (int)el.Parent.Attribute("id"), categoryid = (int)el.Parent.Element("categoryid"), order = (int)el.Element("order"), rate = (int)el.Element("rate"), locked = (int)el.Element("lock"), price = Convert.ToInt32(el.Element("diamond") != null ? el.Element("diamond").Value : "0"), flags = Convert.ToInt32(el.Element("flags") != null ? el.Element("flags").Value : "0") };
 
         int lessons_count = 0;
         H2DLesson[] lessons = new H2DLesson[lessonRows.Count()];
@@ -447,7 +440,7 @@ public class gStorage : MonoBehaviour
 
     public static H2DLesson[] GetLessonsByAppId(int appid)
     {
-        var lessonRows = from el in gXMLData.Descendants("lesson").Cast<XElement>() where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)el.Parent.Attribute("id") == appid orderby (int)el.Element("order") select new { id = (int)el.Attribute("id"), name = (string)el.Element("name"), appid = (int)el.Parent.Attribute("id"), categoryid = (int)el.Parent.Element("categoryid"), order = (int)el.Element("order"), rate = (int)el.Element("rate"), locked = (int)el.Element("lock"), price = Convert.ToInt32(el.Element("diamond") != null ? el.Element("diamond").Value : "0"), flags = Convert.ToInt32(el.Element("flags") != null ? el.Element("flags").Value : "0") };
+        var lessonRows = from el in gXMLData.Descendants("lesson") where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (int)el.Parent.Attribute("id") == appid orderby (int)el.Element("order") select new { id = (int)el.Attribute("id"), name = (string)el.Element("name"), appid = (int)el.Parent.Attribute("id"), categoryid = (int)el.Parent.Element("categoryid"), order = (int)el.Element("order"), rate = (int)el.Element("rate"), locked = (int)el.Element("lock"), price = Convert.ToInt32(el.Element("diamond") != null ? el.Element("diamond").Value : "0"), flags = Convert.ToInt32(el.Element("flags") != null ? el.Element("flags").Value : "0") };
 
         int lessons_count = 0;
         H2DLesson[] lessons = new H2DLesson[lessonRows.Count()];
@@ -490,7 +483,7 @@ public class gStorage : MonoBehaviour
         // flagged lessons are then appended after them, so the same app can appear twice.
         if (flag == 8)
         {
-            var newApps = from el in gXMLData.Descendants("app").Cast<XElement>() where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (el.Element("isNew") != null && (int)el.Element("isNew") == 1) orderby (int)el.Element("orderid") select new { appid = (int)el.Attribute("id") };
+            var newApps = from el in gXMLData.Descendants("app") where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (el.Element("isNew") != null && (int)el.Element("isNew") == 1) orderby (int)el.Element("orderid") select new { appid = (int)el.Attribute("id") };
 
             thisapps = new H2DApp[newApps.Count()];
             foreach (var el in newApps)
@@ -506,7 +499,7 @@ public class gStorage : MonoBehaviour
         // No black-mode filter is applied here, unlike the other lesson queries. Sorting by app
         // orderid and then by app id keeps each app's lessons together. The grouping below depends
         // on that order to start a new app only when the id changes.
-        var lessonRows = from el in gXMLData.Descendants("lesson").Cast<XElement>() where el.Element("flags") != null && ((int)el.Element("flags") & flag) == flag orderby (int)el.Parent.Element("orderid"), (int)el.Parent.Attribute("id") select new { id = (int)el.Attribute("id"), name = (string)el.Element("name"), appid = (int)el.Parent.Attribute("id"), categoryid = (int)el.Parent.Element("categoryid"), order = (int)el.Element("order"), rate = (int)el.Element("rate"), locked = (int)el.Element("lock"), price = Convert.ToInt32(el.Element("diamond") != null ? el.Element("diamond").Value : "0"), flags = Convert.ToInt32(el.Element("flags") != null ? el.Element("flags").Value : "0") };
+        var lessonRows = from el in gXMLData.Descendants("lesson") where el.Element("flags") != null && ((int)el.Element("flags") & flag) == flag orderby (int)el.Parent.Element("orderid"), (int)el.Parent.Attribute("id") select new { id = (int)el.Attribute("id"), name = (string)el.Element("name"), appid = (int)el.Parent.Attribute("id"), categoryid = (int)el.Parent.Element("categoryid"), order = (int)el.Element("order"), rate = (int)el.Element("rate"), locked = (int)el.Element("lock"), price = Convert.ToInt32(el.Element("diamond") != null ? el.Element("diamond").Value : "0"), flags = Convert.ToInt32(el.Element("flags") != null ? el.Element("flags").Value : "0") };
 
         // A query expression is never null, so an empty match still returns thisapps, possibly
         // with length 0.
@@ -588,7 +581,7 @@ public class gStorage : MonoBehaviour
     /// </summary>
     public static void SetAppFlags(int appid, int flag, bool bResetFlag = false)
     {
-        var appLessons = from el in gXMLData.Descendants("lesson").Cast<XElement>() where (int)el.Parent.Attribute("id") == appid orderby (int)el.Element("order") select el;
+        var appLessons = from el in gXMLData.Descendants("lesson") where (int)el.Parent.Attribute("id") == appid orderby (int)el.Element("order") select el;
 
         foreach (XElement lesson in appLessons)
         {
