@@ -92,12 +92,12 @@ public class gStorage : MonoBehaviour
         // Bit 8 in a lesson's "flags" marks the lesson as new; it is cleared on every lesson only
         // when the server catalogue version is newer than the cached one, so marks survive until
         // the next catalogue update.
-        var newLessons = from el in gXMLData.Descendants("lesson") where el.Element("flags") != null && ( (int)el.Element("flags") & 8) == 8 select el;
+        var newLessons = from el in gXMLData.Descendants("lesson") where el.Element("flags") != null && ( (int)el.Element("flags") & li_h_props.FLAG_NEW) == li_h_props.FLAG_NEW select el;
         
         foreach ( var item in newLessons )
         {
             int flag = (int)item.Element("flags");
-            flag &= ~8;
+            flag &= ~li_h_props.FLAG_NEW;
             
             item.Element("flags").Value = flag.ToString();
         }
@@ -193,7 +193,7 @@ public class gStorage : MonoBehaviour
             gXMLData = XDocument.Parse(mTools.GetXML("storage"));
             int appid = Convert.ToInt32(mTools.getParamsXMLValueProxy("appid"));
             if ( appid > 0)
-                SetAppFlags(appid, 2, false);
+                SetAppFlags(appid, li_h_props.FLAG_FAVORITE, false);
             SaveStorage(false);
         }
         
@@ -242,7 +242,7 @@ public class gStorage : MonoBehaviour
         foreach (var l in gXML.Descendants("lesson"))
         {
             if ((from x in appnode.Descendants("lesson") where (int)x.Attribute("id") == (int)l.Attribute("id") select x).Any() == false )
-                l.Add(new XElement("flags", 8));
+                l.Add(new XElement("flags", li_h_props.FLAG_NEW));
         }
 
         if (appnode.Descendants("lesson") != null)
@@ -299,7 +299,7 @@ public class gStorage : MonoBehaviour
             cat.ID = (int)item.Attribute("id");
             cat.OrderID = (int)item.Element("order");
             cat.IconPath = string.Empty;
-            cat.NewCount = GetCategoryFlagCount(cat.ID, 8);
+            cat.NewCount = GetCategoryFlagCount(cat.ID, li_h_props.FLAG_NEW);
 
             categories[categories_count] = cat;
             categories_count++;
@@ -481,7 +481,7 @@ public class gStorage : MonoBehaviour
         int apps_count = 0;
         // For flag 8, new apps come first in the result, each without a LessonsList. Apps holding
         // flagged lessons are then appended after them, so the same app can appear twice.
-        if (flag == 8)
+        if (flag == li_h_props.FLAG_NEW)
         {
             var newApps = from el in gXMLData.Descendants("app") where ((int)el.Element("black") == 0 || (int)el.Element("black") == Convert.ToInt32(Globals.IsAppBlackMode)) && (el.Element("isNew") != null && (int)el.Element("isNew") == 1) orderby (int)el.Element("orderid") select new { appid = (int)el.Attribute("id") };
 
