@@ -368,7 +368,7 @@ public class DrawManager : MonoBehaviour
                 if (Application.platform == RuntimePlatform.Android)
                 {
                     byte[] snapShotData = snapShot.EncodeToJPG(100);//质量High
-                    string hexSnapShotData = System.Convert.ToBase64String(snapShotData);
+                    string base64SnapShotData = System.Convert.ToBase64String(snapShotData);
                     int maxSize = 1024;//分辨率
                     int mode = 0;
                     int format = 0;
@@ -385,16 +385,16 @@ public class DrawManager : MonoBehaviour
                     {
                         // The name is Picture + day + month + count, with no separators. For
                         // example, day 3, month 12, count 4 gives Picture3124.
-                        bridge.CallStatic("SaveToGalalry", hexSnapShotData, "Picture" + DateTime.Now.Day.ToString() + DateTime.Now.Month.ToString() + pictureCount);//存到手机上			
+                        bridge.CallStatic("SaveToGalalry", base64SnapShotData, "Picture" + DateTime.Now.Day.ToString() + DateTime.Now.Month.ToString() + pictureCount);//存到手机上			
                     }));
                 }
 
                 //editor
                 if(Application.isEditor)
                 {
-                    byte[] files = snapShot.EncodeToJPG(100);
+                    byte[] snapShotData = snapShot.EncodeToJPG(100);
                     // dataPath has no trailing separator, so one is added to write inside it.
-                    File.WriteAllBytes(Application.dataPath + "/Picture" + DateTime.Now.Day.ToString() + DateTime.Now.Month.ToString() + pictureCount + ".jpg", files);
+                    File.WriteAllBytes(Application.dataPath + "/Picture" + DateTime.Now.Day.ToString() + DateTime.Now.Month.ToString() + pictureCount + ".jpg", snapShotData);
                 }
 
                 tooltip.ShowTip(SmartLocalization.LanguageManager.Instance.GetTextValue("UH2D.SnapshotTaken"), 2);
