@@ -60,9 +60,9 @@ public class frmCanvas : MonoBehaviour, IFormManage
 
 	void Awake ()
 	{
-		btn_next  = GameObject.Find("pnlBottom/tl_next").gameObject;
-		btn_prev  = GameObject.Find("pnlBottom/tl_back").gameObject;
-		btn_fav   = GameObject.Find("pnlBottom/tl_fav").gameObject;
+		btn_next  = GameObject.Find("pnlBottom/tl_next");
+		btn_prev  = GameObject.Find("pnlBottom/tl_back");
+		btn_fav   = GameObject.Find("pnlBottom/tl_fav");
 
 		btn_undo  = GameObject.Find("pnlBottom/Undo");
 		btn_redo  = GameObject.Find("pnlBottom/Redo");
@@ -70,8 +70,8 @@ public class frmCanvas : MonoBehaviour, IFormManage
 		imgStep1 = GameObject.Find("imgStep1").GetComponent<Image>();
 		imgStep2 = GameObject.Find("imgStep2").GetComponent<Image>();
 
-		txt_steps = GameObject.Find("pnlCaption/txtSteps").gameObject;
-		txt_title = GameObject.Find("pnlCaption/txtTitle").gameObject;
+		txt_steps = GameObject.Find("pnlCaption/txtSteps");
+		txt_title = GameObject.Find("pnlCaption/txtTitle");
 
 		btn_next.GetComponent<Button>().onClick.AddListener(() => { ToollBar_OnNext(); });
 		btn_prev.GetComponent<Button>().onClick.AddListener(() => { ToollBar_OnPrev(); });
@@ -246,12 +246,11 @@ public class frmCanvas : MonoBehaviour, IFormManage
 
 	private Sprite LoadSpriteFromFile(string fname)
 	{
-		Texture2D tex = null;
 		byte[] filedata = File.ReadAllBytes(fname);
 		 
 		// The 2x2 size is a placeholder; LoadImage resizes the texture to the PNG's real
 		// dimensions.
-		tex = new Texture2D(2, 2);
+		Texture2D tex = new Texture2D(2, 2);
 		tex.LoadImage(filedata);
 
 		return Sprite.Create(tex, new Rect(0,0,tex.width,tex.height), new Vector2(0.5f, 0.5f));

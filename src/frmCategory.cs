@@ -129,7 +129,7 @@ public class frmCategory : MonoBehaviour, IFormManage
 		foreach(H2DCategory cat in gStorage.GetCategories() )
 		{
 			GameObject li_cat = (GameObject) Instantiate(Resources.Load("Prefabs/li_cat"));
-			li_cat.gameObject.name = Globals.LI_CAT_OBJECT_NAME;
+			li_cat.name = Globals.LI_CAT_OBJECT_NAME;
 			li_cat.transform.SetParent(Container.transform, true);
 			li_cat.transform.localScale = Vector3.one;
 			li_cat.GetComponent<RectTransform>().anchoredPosition3D = Vector3.zero;
