@@ -213,7 +213,7 @@ public class frmCanvas : MonoBehaviour, IFormManage
 			// Files come back in file-system order, so they are sorted by the step number in the
 			// name: step0, step1, ... step10.
 			string[] stepFiles = Directory.GetFiles(Application.temporaryCachePath + dirTo, "step*.png", System.IO.SearchOption.TopDirectoryOnly);
-			Array.Sort(stepFiles, (a, b) => int.Parse(Path.GetFileNameWithoutExtension(a).Substring(4)).CompareTo(int.Parse(Path.GetFileNameWithoutExtension(b).Substring(4))));
+			Array.Sort(stepFiles, (x, y) => int.Parse(Path.GetFileNameWithoutExtension(x).Substring(4)).CompareTo(int.Parse(Path.GetFileNameWithoutExtension(y).Substring(4))));
 			foreach (string stepFile in stepFiles)
 			{
 				mStepsList.Add(stepFile);
